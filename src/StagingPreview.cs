@@ -28,3 +28,21 @@ internal sealed class StagingPreviewReport
     public int NewCount => Rows.Count(row => !row.IsDuplicate);
     public int DuplicateCount => Rows.Count(row => row.IsDuplicate);
 }
+
+internal static class StagingPreview
+{
+    public static StagingPreviewReport Build(IEnumerable<SearchConversation> conversations, string liveFolder, string stagingRoot)
+    {
+        var report = new StagingPreviewReport { LiveFolder = liveFolder, StagingRoot = stagingRoot };
+        foreach (var conversation in conversations.Where(conversation => conversation.Messages.Any(IsConfirmed)))
+        {
+            var date = conversation.LastDate.Date;
+            var name = string.Join("_", $"{date:yyyy-MM-dd} {conversation.Subject}.msg".Split(Path.GetInvalidFileNameChars()));
+            var existingPath = Directory.GetFiles(liveFolder, name, SearchOption.AllDirectories).FirstOrDefault() ?? "";
+            report.Rows.Add(new() { Conversation = conversation, MeetingDate = date, Year = $"{date.Year}", StagingPath = Path.Combine(stagingRoot, $"{date.Year}", name), ExistingPath = existingPath, IsDuplicate = existingPath != "" });
+        }
+        return report;
+    }
+
+    public static bool IsConfirmed(SearchResult result) => result.Classification == Classification.Confirmed;
+}
