@@ -26,8 +26,8 @@ internal sealed class MainForm : Form
         Add("סוגי מסמך", documentTerms, Ask("הוסף", definition.DocumentTerms.Add));
         ((DataGridView)Add("משתתפים", new DataGridView { DataSource = definition.Participants, AllowUserToAddRows = false, Width = 360 }, Ask("הוסף", AddParticipant)))
             .CellValueChanged += (_, _) => Change();
-        Bind("מתאריך", new DateTimePicker(), "Value", "FromDate");
-        Bind("עד תאריך", new DateTimePicker(), "Value", "ToDate");
+        Bind("מתאריך", new DateTimePicker { Width = 250 }, "Value", "FromDate");
+        Bind("עד תאריך", new DateTimePicker { Width = 250 }, "Value", "ToDate");
         Bind("דואר נכנס", new CheckBox(), "Checked", "ScanInbox");
         Bind("פריטים שנשלחו", new CheckBox(), "Checked", "ScanSent");
         Bind("תיקייה נוספת", new TextBox(), "Text", "OtherFolder");
@@ -61,7 +61,7 @@ internal sealed class MainForm : Form
 
     internal void PreviewStaging()
     {
-        if (!Directory.Exists(liveFolder.Text) || string.IsNullOrWhiteSpace(stagingRoot.Text)) summary.Text = "חסרה תיקיית הפרויקט או תיקיית staging";
+        if (!Directory.Exists(liveFolder.Text) || string.IsNullOrWhiteSpace(stagingRoot.Text)) summary.Text = "חסרה תיקיית הפרויקט או ה-staging";
         else ShowStaging(staging = StagingPreview.Build(conversations, liveFolder.Text, stagingRoot.Text));
     }
 
